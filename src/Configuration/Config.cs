@@ -32,7 +32,7 @@ public class Config
 		teleportCommandOnTeleport = file.Bind("Items", "TeleportCommandOnTeleport", true, "Send essences left at teleporting.");
 		teleportCommandObeyTier = file.Bind("Items", "TeleportCommandObeyTier", true, "Send essences by the tier filter.");
 		autoOpenQueuedCommand = file.Bind("CommandQueue", "AutoOpenQueuedCommand", true, "Take queued items from near Command essences.");
-		queuedCommandRadius = file.Bind("CommandQueue", "QueuedCommandRadius", 5f, "How near.");
+		queuedCommandRadius = file.Bind("CommandQueue", "QueuedCommandRadius", 5f, "Reach for those essences, in metres.");
 		
 		// Filters hold item names, so they bind once the item catalog loads.
 		RoR2Application.onLoad += () => {
