@@ -33,7 +33,7 @@ public class CommandQueueHandler : AbstractHookHandler
 			.GetMethod("PeekAllUnreserved", BindingFlags.Public | BindingFlags.Static, null, Type.EmptyTypes, null);
 		// Both the method signature and the exact return type are checked before binding, because
 		// CreateDelegate would fail on a mismatch.
-		if (peek == null || peek.ReturnType != typeof(IEnumerable<(ItemTier target, PickupIndex obj)>)) {
+		if (peek == null || peek.ReturnType != typeof(IEnumerable<(ItemTier, PickupIndex)>)) {
 			Log.LogWarning("CommandQueue does not expose PeekAllUnreserved; automatic Command interaction is disabled.");
 			return;
 		}
